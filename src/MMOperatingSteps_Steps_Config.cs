@@ -1,0 +1,42 @@
+using Microsoft.Practices.Unity;
+using BelneLia.LanroVex.MMControls;
+using BelneLia.LanroVex.Localization;
+using BelneLia.AspenCxs;
+using BelneLia.AspenCxs.CxsViewModel;
+using System.Windows;
+
+namespace BelneLia.LanroVex.MMForms.OperatingSteps
+{
+    /// <summary>
+    /// Interaction logic for MMOperatingSteps_Steps_Config.xaml
+    /// </summary>
+    [System.Runtime.InteropServices.ProgId("OperatingSteps.MMOperatingSteps_Steps_Config")]
+    public partial class MMOperatingSteps_Steps_Config : MMTabPagePastable
+    {
+        /// <summary>
+        /// Pairs the unit procedures diagram with the operating change and stop criterion grids.
+        /// </summary>
+        public MMOperatingSteps_Steps_Config()
+        {
+            InitializeComponent();
+
+            this.ViewModelType = typeof(MMOperatingSteps_Steps_Config_ViewModel);
+        }
+
+        /// <summary>
+        /// Both paste overrides defer entirely to MMTabPagePastable for enablement and for the
+        /// paste itself.
+        /// </summary>
+        public override bool OnRibbonCanPaste()
+        {
+            var viewModel = this.ViewModel as MMOperatingSteps_Steps_Config_ViewModel;
+            return base.OnRibbonCanPaste();
+        }
+
+        public override bool OnRibbonPaste()
+        {
+            var viewModel = this.ViewModel as MMOperatingSteps_Steps_Config_ViewModel;
+            return base.OnRibbonPaste();
+        }
+    }
+}
