@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using BelneLia.AspenCxs;
 using BelneLia.AspenCxs.CxsViewModel;
 using BelneLia.LanroVex.MMControls;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace BelneLia.LanroVex.MMForms.OperatingSteps
 {

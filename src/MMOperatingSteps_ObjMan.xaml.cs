@@ -16,10 +16,9 @@ using BelneLia.AspenCxs.CxsViewModel.ViewData;
 using BelneLia.LanroVex.Localization;
 using BelneLia.LanroVex.MMControls;
 using BelneLia.LanroVex.MMForms.OperatingSteps.Control;
-using BelneLia.WpfControls.Engineering;
 using Infragistics.Windows.DataPresenter;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace BelneLia.LanroVex.MMForms.OperatingSteps
 {

@@ -16,14 +16,9 @@ using BelneLia.AspenCxs;
 using BelneLia.AspenCxs.CxsViewModel;
 using BelneLia.AspenCxs.CxsViewModel.ViewData;
 using BelneLia.LanroVex.MMControls;
-using BelneLia.WpfControls.Engineering;
 using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.DataPresenter.Events;
-using Infragistics.Windows.Editors;
-using Infragistics.Windows.Editors.Events;
-using Infragistics.Windows.Selection;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace BelneLia.LanroVex.MMForms.OperatingSteps
 {

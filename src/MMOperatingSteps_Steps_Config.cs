@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using BelneLia.LanroVex.MMControls;
 using BelneLia.LanroVex.Localization;
 using BelneLia.AspenCxs;

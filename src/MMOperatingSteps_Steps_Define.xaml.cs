@@ -6,14 +6,13 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using Microsoft.Practices.Unity;
-using BelneLia.CydaRa;
-using BelneLia.CydaRa.CxsViewModel;
-using BelneLia.CydaRa.CxsViewModel.ViewData;
+using Unity;
+using BelneLia.AspenCxs;
+using BelneLia.AspenCxs.CxsViewModel;
+using BelneLia.AspenCxs.CxsViewModel.ViewData;
 using BelneLia.LanroVex.MMControls;
 using BelneLia.LanroVex.MMControls.ViewModelExtensions;
 using BelneLia.LanroVex.Localization.Properties;
-using BelneLia.LanroVex.Localization.Utilities;
 using System.Collections.ObjectModel;
 
 namespace BelneLia.LanroVex.MMForms.OperatingSteps
@@ -591,7 +590,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
             {
                 get
                 {
-                    return new BelneLia.CydaRa.CxsViewModel.ViewData.CxvManualVariableData
+                    return new BelneLia.AspenCxs.CxsViewModel.ViewData.CxvManualVariableData
                     {
                         IsReadOnly = true,
                         Value = VarDefn

@@ -2,7 +2,7 @@ using BelneLia.AspenCxs;
 using BelneLia.AspenCxs.CxsViewModel;
 using BelneLia.LanroVex.Localization;
 using BelneLia.LanroVex.MMControls;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
