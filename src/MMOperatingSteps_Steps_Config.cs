@@ -38,5 +38,18 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
             var viewModel = this.ViewModel as MMOperatingSteps_Steps_Config_ViewModel;
             return base.OnRibbonPaste();
         }
+
+        /// <summary>
+        /// As on the unit procedures page: once the page has a width, the diagram gets its path.
+        /// </summary>
+        protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
+        {
+            if (sizeInfo.PreviousSize.Width == 0.0 && sizeInfo.NewSize.Width > 0.0)
+            {
+                this.treeviewControl1.DataPath = string.Empty;
+                this.treeviewControl1.DataPath = ((MMOperatingSteps_Steps_Config_ViewModel)this.ViewModel).UnitProceduresCxsPath;
+            }
+            base.OnRenderSizeChanged(sizeInfo);
+        }
     }
 }
