@@ -2,6 +2,8 @@ using System.Collections;
 using System.Collections.ObjectModel;
 using System.Linq;
 using BelneLia.AspenCxs;
+using Microsoft.Practices.Composite.Events;
+using Unity;
 using Xunit;
 
 namespace BelneLia.LanroVex.MMForms.OperatingSteps.Tests
@@ -35,6 +37,21 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Tests
 
             Assert.Equal(2, ((IList)viewModel.DefineVariablesGridData).Count);
             Assert.Equal(new[] { "TEMP", "PRES" }, cxsCase.BatchGet(Input + ".FVN_VARIABLE", "child_ids"));
+        }
+
+        [Fact]
+        public void FocusEvent_SelectsTheVariableOnlyOnItsOwnPage_AndNotOnceClosed()
+        {
+            CxsCase cxsCase = Host.Case();
+            var container = Host.Container(cxsCase);
+            var viewModel = Host.Open<MMOperatingSteps_Steps_Define_ViewModel>(container, Host.Operations);
+            var focus = container.Resolve<IEventAggregator>().GetEvent<SetFocusedVariableEvent>();
+
+            focus.Publish(new SetFocusedVariableEventArgs("TEMP", Host.UnitProcedures));
+            Assert.Null(viewModel.SelectedRowIndexes);
+            viewModel.OnViewClosed();
+            focus.Publish(new SetFocusedVariableEventArgs("TEMP", Host.Operations));
+            Assert.Null(viewModel.SelectedRowIndexes);
         }
 
         [Fact]

@@ -25,5 +25,20 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Tests
             Assert.Equal(400, cxsCase.BatchGet(operation + ".Input.SET_VALUE.HEAT.TEMP", "value"));
             Assert.Equal(new[] { "PRES" }, cxsCase.BatchGet(operation + ".Input.STOP_VALUE.HEAT", "child_ids"));
         }
+
+        [Fact]
+        public void DuplicatingAgain_TakesTheNextFreeSuffix()
+        {
+            CxsCase cxsCase = Host.Case();
+            DuplicateHelper duplicateHelper = new DuplicateHelper(Host.Container(cxsCase));
+
+            duplicateHelper.DuplicateUnitProcedure(Host.UnitProcedure);
+            duplicateHelper.DuplicateUnitProcedure(Host.UnitProcedure);
+            duplicateHelper.DuplicateOperation(Host.Operation);
+            duplicateHelper.DuplicateOperation(Host.Operation);
+
+            Assert.Equal(new[] { "CHARGE01", "CHARGDP1", "CHARGDP2" }, cxsCase.BatchGet(Host.UnitProcedures, "child_ids"));
+            Assert.Equal(new[] { "HEAT", "HEATDP1", "HEATDP2" }, cxsCase.BatchGet(Host.Operations, "child_ids"));
+        }
     }
 }

@@ -41,6 +41,20 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Tests
         }
 
         [Fact]
+        public void Duplicate_IsEnabledOnlyWhileExactlyOneRecordIsSelected()
+        {
+            var viewModel = Open(Host.Case());
+            int changes = 0;
+            viewModel.cmdDuplicate_Command.CanExecuteChanged += (sender, e) => changes++;
+
+            viewModel.AllSelectedRecordsCount = 1;
+            Assert.True(viewModel.cmdDuplicate_Command.CanExecute(null));
+            viewModel.AllSelectedRecordsCount = 2;
+            Assert.False(viewModel.cmdDuplicate_Command.CanExecute(null));
+            Assert.Equal(2, changes);
+        }
+
+        [Fact]
         public void View_SendsTheHostToTheChildOnItsSimulationTab()
         {
             var viewModel = Open(Host.Case());

@@ -8,7 +8,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Tests
     public class StepsViewModelTests
     {
         [Fact]
-        public void OperatingId_IsPublishedOnTheFirstUpdate_AndAgainWhenTheWatchedIdChanges()
+        public void OperatingId_IsPublishedOnTheFirstUpdate_AndAgainWhenTheWatchedIdChanges_UntilUnloaded()
         {
             CxsCase cxsCase = Host.Case();
             var viewModel = Host.Open<MMOperatingSteps_Steps_ViewModel>(Host.Container(cxsCase), Host.UnitProcedures + ".#0.Subobjects.Operations.HEAT", "HEAT");
@@ -17,6 +17,10 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Tests
             cxsCase.BatchSet(Host.UnitProcedures + ".#0", "id", "FILL");
             viewModel.ResolvedCxsProvider.UpdateDataCache();
 
+            Assert.Equal("FILL", viewModel.ResolveParameter("operating_id"));
+            viewModel.Unload();
+            cxsCase.BatchSet(Host.UnitProcedures + ".#0", "id", "DRAIN");
+            viewModel.ResolvedCxsProvider.UpdateDataCache();
             Assert.Equal("FILL", viewModel.ResolveParameter("operating_id"));
         }
 
