@@ -181,7 +181,7 @@ namespace BelneLia.AspenCxs.CxsViewModel
 
     /// <summary>
     /// What GetValue returns for a declared property: Value reads and writes the data, IsEnabled
-    /// and IsVisible follow the declared conditions.
+    /// follows the declared condition.
     /// </summary>
     public class CxvPropertyData : INotifyPropertyChanged
     {
@@ -199,11 +199,6 @@ namespace BelneLia.AspenCxs.CxsViewModel
         public bool IsEnabled
         {
             get { return _owner.Evaluate(_metadata.IsEnabledCondition); }
-        }
-
-        public bool IsVisible
-        {
-            get { return _owner.Evaluate(_metadata.IsVisibleCondition); }
         }
 
         private string Attribute
