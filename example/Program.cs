@@ -14,7 +14,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Example
     /// Plays the host program's part: builds a small case, opens the view model of each page as the
     /// host opens the page, and prints what the page shows.
     /// </summary>
-    internal static class Program
+    public static class Program
     {
         private const string UnitProcedures = "Top.appModelV8.Batch.Unit Procedures";
         private const string Operations = UnitProcedures + ".REACT02.Subobjects.Operations";
@@ -41,25 +41,18 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Example
             cxsCase.BatchSet(Operation + ".Input.OPER_TIME.HEAT", "value", "hr", 2);
             cxsCase.BatchSet(Operations + ".HOLD.Input.STEP_DESCRIP.HOLD", "value", "Hold");
 
-            UnityContainer container = new UnityContainer();
-            CxsProvider provider = new CxsProvider(cxsCase);
-            container.RegisterInstance(cxsCase);
-            container.RegisterInstance(provider);
-            container.RegisterInstance<IEventAggregator>(new EventAggregator());
-            container.RegisterFactory<MMViewModel>(c => new MMViewModel { ResolvedCxsProvider = provider, UnityContainer = c });
-            container.RegisterFactory<CxvViewModel>(c => new CxvViewModel { ResolvedCxsProvider = provider });
-
-            var objMan = Open<MMOperatingSteps_ObjMan_ViewModel>(container, UnitProcedures, null);
+            IUnityContainer container = Container(cxsCase);
+            var objMan = Open<MMOperatingSteps_ObjMan_ViewModel>(container, UnitProcedures);
             Console.WriteLine("Unit procedures ({0}):", UnitProcedures);
             foreach (MMOperatingSteps_ObjMan_ViewModel.grdColumns_GridData_ItemTemplate row in (IList)objMan.grdColumns_GridData)
             {
                 Console.WriteLine("  {0}  {1}  active: {2}", row.GetId(), row.GetDescription(), Value(row.chkActive_var1));
             }
 
-            var manager = Open<MMOperatingSteps_StepsManager_ViewModel>(container, Operations, null);
+            var manager = Open<MMOperatingSteps_StepsManager_ViewModel>(container, Operations);
             Console.WriteLine("Unit procedure tabs ({0}): CONFIG {1}, DEFVAR {2}, ENTDEF {3}", Operations, Value(manager.CONFIG), Value(manager.DEFVAR), Value(manager.ENTDEF));
 
-            var operations = Open<MMOperatingSteps_Steps_ObjMan_ViewModel>(container, Operations, null);
+            var operations = Open<MMOperatingSteps_Steps_ObjMan_ViewModel>(container, Operations);
             Console.WriteLine("Operations ({0}):", Operations);
             foreach (MMOperatingSteps_Steps_ObjMan_ViewModel.grdColumns_GridData_ItemTemplate row in (IList)operations.grdColumns_GridData)
             {
@@ -72,7 +65,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Example
                 Console.WriteLine("  start criterion: {0} = {1}", Value(row.VarName_var), Value(row.TriggerValue_var));
             }
 
-            var define = Open<MMOperatingSteps_Steps_Define_ViewModel>(container, Operations, null);
+            var define = Open<MMOperatingSteps_Steps_Define_ViewModel>(container, Operations);
             Console.WriteLine("Monitored variables ({0}):", Operations);
             foreach (MMOperatingSteps_Steps_Define_ViewModel.DefineVariablesGridData_ItemTemplate row in (IList)define.DefineVariablesGridData)
             {
@@ -95,8 +88,21 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Example
             }
         }
 
+        /// <summary>The container the host hands to each page, bound to the case.</summary>
+        public static IUnityContainer Container(CxsCase cxsCase)
+        {
+            UnityContainer container = new UnityContainer();
+            CxsProvider provider = new CxsProvider(cxsCase);
+            container.RegisterInstance(cxsCase);
+            container.RegisterInstance(provider);
+            container.RegisterInstance<IEventAggregator>(new EventAggregator());
+            container.RegisterFactory<MMViewModel>(c => new MMViewModel { ResolvedCxsProvider = provider, UnityContainer = c });
+            container.RegisterFactory<CxvViewModel>(c => new CxvViewModel { ResolvedCxsProvider = provider });
+            return container;
+        }
+
         /// <summary>What the host does when it opens a page: container, parameters, view, first update.</summary>
-        private static T Open<T>(IUnityContainer container, string main, string id) where T : MMTabPageViewModel, new()
+        public static T Open<T>(IUnityContainer container, string main, string id = null) where T : MMTabPageViewModel, new()
         {
             T viewModel = new T { UnityContainer = container, ResolvedCxsProvider = container.Resolve<CxsProvider>() };
             viewModel.Parameters.Add(new CxvParameter { Name = "main", Value = main });

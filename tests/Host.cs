@@ -1,9 +1,8 @@
 using System;
 using System.Windows.Threading;
 using BelneLia.AspenCxs;
-using BelneLia.AspenCxs.CxsViewModel;
 using BelneLia.LanroVex.MMControls;
-using Microsoft.Practices.Composite.Events;
+using BelneLia.LanroVex.MMForms.OperatingSteps.Example;
 using Unity;
 using Xunit;
 
@@ -12,8 +11,8 @@ using Xunit;
 namespace BelneLia.LanroVex.MMForms.OperatingSteps.Tests
 {
     /// <summary>
-    /// Does what the host program does for a page: the container it hands in, the parameters, the
-    /// first update; and the test case: one unit procedure with one operation.
+    /// Opens a page as the host program does, through the example that plays its part; and the
+    /// test case: one unit procedure with one operation.
     /// </summary>
     internal static class Host
     {
@@ -24,23 +23,12 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Tests
 
         public static IUnityContainer Container(CxsCase cxsCase)
         {
-            UnityContainer container = new UnityContainer();
-            CxsProvider provider = new CxsProvider(cxsCase);
-            container.RegisterInstance(cxsCase);
-            container.RegisterInstance(provider);
-            container.RegisterInstance<IEventAggregator>(new EventAggregator());
-            container.RegisterFactory<MMViewModel>(c => new MMViewModel { ResolvedCxsProvider = provider, UnityContainer = c });
-            return container;
+            return Program.Container(cxsCase);
         }
 
         public static T Open<T>(IUnityContainer container, string main, string id = null) where T : MMTabPageViewModel, new()
         {
-            T viewModel = new T { UnityContainer = container, ResolvedCxsProvider = container.Resolve<CxsProvider>() };
-            viewModel.Parameters.Add(new CxvParameter { Name = "main", Value = main });
-            viewModel.Parameters.Add(new CxvParameter { Name = "id", Value = id });
-            viewModel.View = new object();
-            viewModel.UpdateData();
-            return viewModel;
+            return Program.Open<T>(container, main, id);
         }
 
         public static void Default(this CxsCase cxsCase, string path, object value)
