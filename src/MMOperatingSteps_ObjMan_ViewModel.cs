@@ -36,7 +36,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 
 		private ICommand _cmdView_Command_Command;
 
-		private ObservableCollection<int> _SelectedRowIndexes;
+		private ObservableCollection<int> _SelectedRowIndexes = new ObservableCollection<int>();
 
 		public static readonly CxvPropertyDeclaration grdColumns_GridData_Property = CxvPropertyDeclaration.Register("grdColumns_GridData", typeof(MMOperatingSteps_ObjMan_ViewModel), new CxvVectorProperty
 		{

@@ -303,8 +303,9 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
         {
             if (path.Contains("Blocks"))
             {
-                // The cut position is taken from the incoming path, before "Data." is removed.
-                path = path.Replace("Data.", "").Substring(path.IndexOf("Blocks"));
+                // The cut position is taken from the path after "Data." is removed.
+                path = path.Replace("Data.", "");
+                path = path.Substring(path.IndexOf("Blocks"));
             }
             // if in a template
             else
@@ -580,9 +581,13 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
                     watch.PropertyDependencyChanged -= watch_PropertyDependencyChanged;
                     watch.Clear();
                     var vtype = CxsConverter.ValueToString(ExpandDataPathAndGet("@main.Input.FVN_VARTYPE." + index, "value", null, watch));
-                    // A missing vartype returns an empty string. In that case the watch is not
-                    // re-armed.
-                    if (vtype == null) return actual;
+                    // A missing vartype returns an empty string. The watch is re-armed on the
+                    // vartype read, so setting the vartype later raises VarDefinition.
+                    if (vtype == null)
+                    {
+                        watch.PropertyDependencyChanged += watch_PropertyDependencyChanged;
+                        return actual;
+                    }
                     // combine keeps a vartype only if it is listed in streramVarTypes. Other types
                     // never appear in the text.
                     foreach (var a in MMOperatingSteps_Steps_Config_ViewModel.streramVarTypes)
@@ -1110,7 +1115,11 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
                     watch.PropertyDependencyChanged -= watch_PropertyDependencyChanged;
                     watch.Clear();
                     var vtype = CxsConverter.ValueToString(ExpandDataPathAndGet("@main.Input.FVN_VARTYPE." + index, "value", null, watch));
-                    if (vtype == null) return actual;
+                    if (vtype == null)
+                    {
+                        watch.PropertyDependencyChanged += watch_PropertyDependencyChanged;
+                        return actual;
+                    }
                     foreach (var a in MMOperatingSteps_Steps_Config_ViewModel.streramVarTypes)
                     {
                         if (a == vtype)

@@ -92,8 +92,10 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
         #region View life cycle
         protected override void OnViewChanged()
         {
-            // The subscription is made on every view change and removed only when the view closes.
+            // The subscription of an earlier view is dropped before it is made again, so there is one
+            // at a time; it is removed when the view closes.
             IEventAggregator evtAggr = this.UnityContainer.Resolve<IEventAggregator>();
+            evtAggr.GetEvent<SetFocusedVariableEvent>().Unsubscribe(this.OnSetFocusedVariableEvent);
             evtAggr.GetEvent<SetFocusedVariableEvent>().Subscribe(this.OnSetFocusedVariableEvent);
 
             base.OnViewChanged();
@@ -617,9 +619,13 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
                     watch.PropertyDependencyChanged -= watch_PropertyDependencyChanged; 
                     watch.Clear();
                     string vType = CxsConverter.ValueToString(this.ExpandDataPathAndGet("@main.@parent.@parent.Input.FVN_VARTYPE." + (eq), "value", null, watch));
-                    // When the type has no value, an empty text is returned and the watch stays
-                    // detached.
-                    if (vType == null) return variableType;
+                    // When the type has no value, an empty text is returned and the watch is
+                    // re-armed on the type, so setting it later raises VarDefinition.
+                    if (vType == null)
+                    {
+                        watch.PropertyDependencyChanged += watch_PropertyDependencyChanged;
+                        return variableType;
+                    }
 
                     foreach (var item in MMOperatingSteps_Steps_Define_ViewModel.streramVarTypes)
                     {

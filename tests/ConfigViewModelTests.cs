@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using BelneLia.AspenCxs;
 using BelneLia.AspenCxs.CxsViewModel;
 using BelneLia.LanroVex.Localization;
@@ -80,6 +81,27 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Tests
         }
 
         [Fact]
+        public void VarDefinition_OfRowsWhoseTypeIsSetLater_IsRaisedAgain()
+        {
+            CxsCase cxsCase = Host.Case();
+            var viewModel = Open(cxsCase);
+            var rows = new CxvViewModel[] { (CxvViewModel)((IList)viewModel.OperatingChangesGridData)[0], (CxvViewModel)((IList)viewModel.StopCriterionGridData)[0] };
+            var raised = new List<string>();
+            Assert.Equal("", ((MMOperatingSteps_Steps_Config_ViewModel.OperatingChangesGridData_ItemTemplate)rows[0]).VarDefn);
+            Assert.Equal("", ((MMOperatingSteps_Steps_Config_ViewModel.StopCriterionGridData_ItemTemplate)rows[1]).VarDefn);
+            foreach (var row in rows)
+            {
+                row.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
+            }
+
+            cxsCase.BatchSet(Host.Operation + ".Input.FVN_VARTYPE.TEMP", "value", "MASS-FLOW");
+            cxsCase.BatchSet(Host.Operation + ".Input.FVN_VARTYPE.PRES", "value", "MASS-FLOW");
+            viewModel.ResolvedCxsProvider.UpdateDataCache();
+
+            Assert.Equal(2, raised.FindAll(name => name == "VarDefinition").Count);
+        }
+
+        [Fact]
         public void PropertyChangeOfARow_RemovesATrailingUnnamedRow()
         {
             CxsCase cxsCase = Host.Case();
@@ -109,6 +131,17 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Tests
             Host.RunDispatcher();
 
             Assert.Equal(new[] { 1 }, define.SelectedRowIndexes);
+        }
+
+        [Fact]
+        public void Edit_OfAnOperationInsideABlock_GoesToThePathFromBlocksOn()
+        {
+            const string operation = "Top.appModelV8.Data.Blocks.B1.Data.Unit Procedures.CHARGE01.Subobjects.Operations.HEAT";
+            var viewModel = Host.Open<MMOperatingSteps_Steps_Config_ViewModel>(Host.Container(new CxsCase()), operation, "HEAT");
+
+            viewModel.cmdEdit_Command.Execute("PRES");
+
+            Assert.Equal("Blocks.B1.Unit Procedures.CHARGE01.Operations", viewModel.GoToTarget);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Tests
         }
 
         [Fact]
-        public void Delete_DeletesTheNamedRow_OrWithoutOneEverySelectedRow()
+        public void Delete_DeletesTheNamedRow_OrWithoutOneEverySelectedRow_AndNothingBeforeASelection()
         {
             CxsCase cxsCase = Host.Case();
             cxsCase.BatchSet(Host.UnitProcedures + ".FILL", "id", "FILL");
@@ -33,6 +33,8 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Tests
             var viewModel = Open(cxsCase);
 
             viewModel.cmdDelete_Command.Execute("FILL");
+            Assert.Equal(new[] { "CHARGE01", "DRAIN" }, cxsCase.BatchGet(Host.UnitProcedures, "child_ids"));
+            viewModel.cmdDelete_Command.Execute(null);
             Assert.Equal(new[] { "CHARGE01", "DRAIN" }, cxsCase.BatchGet(Host.UnitProcedures, "child_ids"));
             viewModel.SelectedRowIndexes = new ObservableCollection<int> { 0, 1 };
             viewModel.cmdDelete_Command.Execute(null);
