@@ -84,6 +84,8 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
         private void UnitProceduresDiagram_Loaded(Object sender, RoutedEventArgs e)
         {
             FirstLoad();
+            // A DataPath bound before layout was not drawn then; it is drawn now that there is a width.
+            OnDataPathChanged(null, DataPath);
         }
         /// <summary>
         /// Visual tree unity container
@@ -287,10 +289,10 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                                     childTreeNodeModel.OperationTime = CxsConverter.ValueToDouble(VisualTreeViewModel.ExpandDataPathAndGet(tooltip, "value", "hr", varOptDependencies));
                                     childTreeNodeModel.OperationTimeUnit = CxsConverter.ValueToString(VisualTreeViewModel.ExpandDataPathAndGet(tooltip, "uom", null, varOptDependencies));
                                     childTreeNodeModel.OperationRealUnitTime = CxsConverter.ValueToDouble(VisualTreeViewModel.ResolvedCxsProvider.Case.BatchGet(tooltip, "value"));
-                                    // minTime is the shortest duration in hr over all DURATION and
-                                    // STOP-TIME operations of all active steps. Every bar width is
-                                    // a multiple of it.
-                                    minTime = minTime > childTreeNodeModel.OperationTime ? childTreeNodeModel.OperationTime : minTime;
+                                    // minTime is the shortest non-zero duration in hr over all
+                                    // DURATION and STOP-TIME operations of all active steps. Every
+                                    // bar width is a multiple of it.
+                                    minTime = minTime > childTreeNodeModel.OperationTime && childTreeNodeModel.OperationTime > 0 ? childTreeNodeModel.OperationTime : minTime;
                                     childTreeNodeModel.OptionTypeDecription = ApwnResources.MMOperatingSteps_Steps_Config_Duration;
                                     break;
                                 case "STOP-TIME":
@@ -298,7 +300,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                                     childTreeNodeModel.OperationTime = CxsConverter.ValueToDouble(VisualTreeViewModel.ExpandDataPathAndGet(tooltip, "value", "hr", varOptDependencies));
                                     childTreeNodeModel.OperationTimeUnit = CxsConverter.ValueToString(VisualTreeViewModel.ExpandDataPathAndGet(tooltip, "uom", null, varOptDependencies));
                                     childTreeNodeModel.OperationRealUnitTime = CxsConverter.ValueToDouble(VisualTreeViewModel.ResolvedCxsProvider.Case.BatchGet(tooltip, "value"));
-                                    minTime = minTime > childTreeNodeModel.OperationTime ? childTreeNodeModel.OperationTime : minTime;
+                                    minTime = minTime > childTreeNodeModel.OperationTime && childTreeNodeModel.OperationTime > 0 ? childTreeNodeModel.OperationTime : minTime;
                                     childTreeNodeModel.OptionTypeDecription = ApwnResources.MMOperatingSteps_Steps_Config_StopTime;
                                     break;
                                 case "VARIABLE":
@@ -377,7 +379,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                         {
                             // With minTime as the smallest duration, a ratio below 1 stops summing
                             // further operations of this step.
-                            if (currentnode.OperationTime / minTime < 1)
+                            if (currentnode.OptionType != "VARIABLE" && currentnode.OperationTime / minTime < 1)
                             {
                                 break;
                             }
@@ -1281,7 +1283,8 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                 if (strDataPath.Contains("Blocks"))
                 {
                     //Blocks/B1/Data/Vertucal steam cracking/Data/SUBDIAG/Data/MMBS/Data/Unit Procedures/Data
-                    strDataPath = strDataPath.Replace("Data.", "").Substring(strDataPath.IndexOf("Blocks"));
+                    strDataPath = strDataPath.Replace("Data.", "");
+                    strDataPath = strDataPath.Substring(strDataPath.IndexOf("Blocks"));
 
                 }
                 else
@@ -1296,8 +1299,8 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                 // Step.Operations.Op.
                 var displayTreeItems = "Simulation!" + strDataPath + "." + nodeTage.NodePath;
                 fframeViewModel.GoToNode(displayTreeItems, null, false);
-                e.Handled = true;
             }), System.Windows.Threading.DispatcherPriority.DataBind);
+            e.Handled = true;
         }
 
         /// <summary>
@@ -1369,6 +1372,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
         private void InitializeGrid()
         {
             grid1.Children.Clear();
+            grid1.RowDefinitions.Clear();
             Boolean haveoverwidth = false;
             double maxwidth = 0.0;
             double minwidth = 0.0;
