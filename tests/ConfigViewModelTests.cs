@@ -85,14 +85,13 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Tests
         {
             CxsCase cxsCase = Host.Case();
             var viewModel = Open(cxsCase);
-            var rows = new CxvViewModel[] { (CxvViewModel)((IList)viewModel.OperatingChangesGridData)[0], (CxvViewModel)((IList)viewModel.StopCriterionGridData)[0] };
+            var changeRow = (MMOperatingSteps_Steps_Config_ViewModel.OperatingChangesGridData_ItemTemplate)((IList)viewModel.OperatingChangesGridData)[0];
+            var stopRow = (MMOperatingSteps_Steps_Config_ViewModel.StopCriterionGridData_ItemTemplate)((IList)viewModel.StopCriterionGridData)[0];
             var raised = new List<string>();
-            Assert.Equal("", ((MMOperatingSteps_Steps_Config_ViewModel.OperatingChangesGridData_ItemTemplate)rows[0]).VarDefn);
-            Assert.Equal("", ((MMOperatingSteps_Steps_Config_ViewModel.StopCriterionGridData_ItemTemplate)rows[1]).VarDefn);
-            foreach (var row in rows)
-            {
-                row.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
-            }
+            Assert.Equal("", changeRow.VarDefn);
+            Assert.Equal("", stopRow.VarDefn);
+            changeRow.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
+            stopRow.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
 
             cxsCase.BatchSet(Host.Operation + ".Input.FVN_VARTYPE.TEMP", "value", "MASS-FLOW");
             cxsCase.BatchSet(Host.Operation + ".Input.FVN_VARTYPE.PRES", "value", "MASS-FLOW");
