@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using BelneLia.AspenCxs;
-using BelneLia.AspenCxs.CxsViewModel;
 using BelneLia.LanroVex.MMControls;
 using Unity;
 

@@ -1,24 +1,6 @@
-using System.CodeDom.Compiler;
-using System.Resources;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using System.Runtime.Versioning;
 using System.Windows;
-using System.Windows.Automation;
-using System.Windows.Media.Animation;
-using System.Windows.Media.Effects;
-using System.Windows.Media.Media3D;
-using System.Windows.Media.TextFormatting;
-using System.Windows.Threading;
-using BelneLia.AspenCxs;
-using BelneLia.AspenCxs.CxsViewModel;
-using BelneLia.AspenCxs.CxsViewModel.ViewData;
-using BelneLia.LanroVex.Localization;
 using BelneLia.LanroVex.MMControls;
-using BelneLia.LanroVex.MMForms.OperatingSteps.Control;
-using Infragistics.Windows.DataPresenter;
-using Microsoft.Practices.Composite.Presentation.Commands;
-using Unity;
 
 namespace BelneLia.LanroVex.MMForms.OperatingSteps
 {

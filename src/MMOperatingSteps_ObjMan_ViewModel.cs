@@ -1,24 +1,14 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Linq;
-using System.Resources;
-using System.Runtime.Versioning;
-using System.Windows;
-using System.Windows.Automation;
-using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Threading;
 using BelneLia.AspenCxs;
 using BelneLia.AspenCxs.CxsViewModel;
-using BelneLia.AspenCxs.CxsViewModel.ViewData;
 using BelneLia.LanroVex.MMControls;
 using Infragistics.Windows.DataPresenter;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using Unity;
 
 namespace BelneLia.LanroVex.MMForms.OperatingSteps
 {

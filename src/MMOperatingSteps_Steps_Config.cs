@@ -1,8 +1,4 @@
-using Unity;
 using BelneLia.LanroVex.MMControls;
-using BelneLia.LanroVex.Localization;
-using BelneLia.AspenCxs;
-using BelneLia.AspenCxs.CxsViewModel;
 using System.Windows;
 
 namespace BelneLia.LanroVex.MMForms.OperatingSteps

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Commands;
@@ -592,7 +591,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
             {
                 get
                 {
-                    return new BelneLia.AspenCxs.CxsViewModel.ViewData.CxvManualVariableData
+                    return new CxvManualVariableData
                     {
                         IsReadOnly = true,
                         Value = VarDefn

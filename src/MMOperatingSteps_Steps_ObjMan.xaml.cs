@@ -1,8 +1,6 @@
 using System.Windows;
-using System.Windows.Controls;
 using System.Runtime.InteropServices;
 using BelneLia.LanroVex.MMControls;
-using BelneLia.LanroVex.MMForms.OperatingSteps.Control;
 
 namespace BelneLia.LanroVex.MMForms.OperatingSteps
 {

@@ -1,14 +1,7 @@
-using System; 
-using System.Windows;
-using System.Windows.Automation;
-using System.Windows.Threading;
+using System;
 using BelneLia.AspenCxs;
 using BelneLia.AspenCxs.CxsViewModel;
-using BelneLia.AspenCxs.CxsViewModel.ViewData;
 using BelneLia.LanroVex.MMControls;
-using Infragistics.Windows.DataPresenter;
-using Microsoft.Practices.Composite.Presentation.Commands;
-using Unity;
 
 namespace BelneLia.LanroVex.MMForms.OperatingSteps
 {
