@@ -109,8 +109,6 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
         /// </summary>
         public void DuplicateUnitProcedure(string srcPath, string destPath)
         {
-            string srcId = _case.BatchGet(srcPath, CxsVariable.IdAttribute).ValueToString();
-            string destId = _case.BatchGet(destPath, CxsVariable.IdAttribute).ValueToString();
 
             // END_OPTION
             string dp = string.Format("{0}.Input.{1}", srcPath, "END_OPTION");

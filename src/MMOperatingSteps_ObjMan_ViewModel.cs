@@ -36,9 +36,9 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 				DataPath = "@main",
 				UseChildId = false,
 				Name = "y",
-				ProxyRow = new bool?(false)
+				ProxyRow = false
 			},
-			AllowCollectionChange = new bool?(true)
+			AllowCollectionChange = true
 		});
 
 		public object grdColumns_GridData
@@ -128,7 +128,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			{
 				if (this._cmdDuplicate_Command == null)
 				{
-					this._cmdDuplicate_Command = new CxvDelegateCommand<object>(new Action<object>(this.cmdDuplicate_CommandExecute), this, MMOperatingSteps_ObjMan_ViewModel.cmdDuplicateCanExecuteProperty.Name + ".Value");
+					this._cmdDuplicate_Command = new CxvDelegateCommand<object>(this.cmdDuplicate_CommandExecute, this, MMOperatingSteps_ObjMan_ViewModel.cmdDuplicateCanExecuteProperty.Name + ".Value");
 				}
 				return this._cmdDuplicate_Command;
 			}
@@ -210,18 +210,18 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 				// the first data item.
 				if (this.SelectedRowIndexes != null && this.SelectedRowIndexes.Count == 1 && list.Count > this.SelectedRowIndexes[0])
 				{
-					grdColumns_GridData_ItemTemplate = (list[this.SelectedRowIndexes[0]] as grdColumns_GridData_ItemTemplate);
+					grdColumns_GridData_ItemTemplate = list[this.SelectedRowIndexes[0]] as grdColumns_GridData_ItemTemplate;
 				}
 				else
 				{
 					DataRecordCollection dataRecordCollection = (base.View as MMOperatingSteps_ObjMan).grdColumns.DataGrid.RecordManager.Sorted;
 					if (dataRecordCollection != null && dataRecordCollection.Count > 0)
 					{
-						grdColumns_GridData_ItemTemplate = (dataRecordCollection[0].DataItem as grdColumns_GridData_ItemTemplate);
+						grdColumns_GridData_ItemTemplate = dataRecordCollection[0].DataItem as grdColumns_GridData_ItemTemplate;
 					}
 					else
 					{
-						grdColumns_GridData_ItemTemplate = (list[0] as grdColumns_GridData_ItemTemplate);
+						grdColumns_GridData_ItemTemplate = list[0] as grdColumns_GridData_ItemTemplate;
 					}
 				}
 				if (grdColumns_GridData_ItemTemplate != null)
@@ -241,7 +241,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			{
 				if (this._cmdAdd_Command == null)
 				{
-					this._cmdAdd_Command = new CxvDelegateCommand<object>(new Action<object>(this.cmdAdd_CommandExecute), this, MMOperatingSteps_ObjMan_ViewModel.cmdAddCanExecuteProperty.Name + ".Value");
+					this._cmdAdd_Command = new CxvDelegateCommand<object>(this.cmdAdd_CommandExecute, this, MMOperatingSteps_ObjMan_ViewModel.cmdAddCanExecuteProperty.Name + ".Value");
 				}
 				return this._cmdAdd_Command;
 			}
@@ -287,7 +287,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 				{
 					// This is a plain DelegateCommand whose CanExecute always returns true, so
 					// this view model never disables Delete.
-					this._cmdDelete_Command = new DelegateCommand<object>(new Action<object>(this.cmdDelete_Command_Execute), new Func<object, bool>(this.cmdDelete_Command_CanExecute));
+					this._cmdDelete_Command = new DelegateCommand<object>(this.cmdDelete_Command_Execute, this.cmdDelete_Command_CanExecute);
 				}
 				return this._cmdDelete_Command;
 			}
@@ -319,7 +319,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			{
 				if (this._cmdView_Command_Command == null)
 				{
-					this._cmdView_Command_Command = new CxvDelegateCommand<object>(new Action<object>(this.cmdView_CommandExecuted));
+					this._cmdView_Command_Command = new CxvDelegateCommand<object>(this.cmdView_CommandExecuted);
 				}
 				return this._cmdView_Command_Command;
 			}
@@ -386,7 +386,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 		public override bool PasteVariable(IEnumerable<string> copyPaths)
 		{
 			// Exactly four paths are required, in the order CanPasteVariable checks them.
-			if (copyPaths == null || copyPaths.Count<string>() != 4)
+			if (copyPaths == null || copyPaths.Count() != 4)
 			{
 				return false;
 			}
@@ -435,8 +435,8 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			{
 				ExposeAs = CxvVariableTypeCode.ExternalRestrictedName,
 				DataPath = "@main.@y",
-				IsReadOnly = new bool?(false),
-				IsCalculated = new bool?(false)
+				IsReadOnly = false,
+				IsCalculated = false
 			});
 
 			public string GetId()
@@ -479,7 +479,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 				DataPath = "@main.@y.Input.ACTIVE",
 				TrueValue = "YES",
 				FalseValue = "NO",
-				DefaultValue = new bool?(false),
+				DefaultValue = false,
 				IsVisibleCondition = new CxvLogicalTest
 				{
 					PropertyPath = "txtColumnName_var1.Value",

@@ -25,13 +25,11 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
         /// </summary>
         public override bool OnRibbonCanPaste()
         {
-            var viewModel = this.ViewModel as MMOperatingSteps_Steps_Config_ViewModel;
             return base.OnRibbonCanPaste();
         }
 
         public override bool OnRibbonPaste()
         {
-            var viewModel = this.ViewModel as MMOperatingSteps_Steps_Config_ViewModel;
             return base.OnRibbonPaste();
         }
 

@@ -108,7 +108,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
                 _watchMainPath = new CxvPropertyWatch();
             }
 
-            var ss = CxsConverter.ValueToString(ExpandDataPath("@main", _watchMainPath));
+            ExpandDataPath("@main", _watchMainPath);
             if (!_watchMainPath.IsEmpty)
             {
                 _watchMainPath.PropertyDependencyChanged += _watchMainPath_PropertyDependencyChanged;

@@ -617,7 +617,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
                     // dependencies and no handler gets attached twice.
                     watch.PropertyDependencyChanged -= watch_PropertyDependencyChanged; 
                     watch.Clear();
-                    string vType = CxsConverter.ValueToString(this.ExpandDataPathAndGet("@main.@parent.@parent.Input.FVN_VARTYPE." + (eq), "value", null, watch));
+                    string vType = CxsConverter.ValueToString(this.ExpandDataPathAndGet("@main.@parent.@parent.Input.FVN_VARTYPE." + eq, "value", null, watch));
                     // When the type has no value, an empty text is returned and the watch is
                     // re-armed on the type, so setting it later raises VarDefinition.
                     if (vType == null)
@@ -634,9 +634,9 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 
                     foreach (PromptType pt in MMOperatingSteps_Steps_Define_ViewModel.Prompts)
                     {
-                        string ptValue = CxsConverter.ValueToString(this.ExpandDataPathAndGet("@main.@parent.@parent.Input." + pt.Variable + "." + (eq),
+                        string ptValue = CxsConverter.ValueToString(this.ExpandDataPathAndGet("@main.@parent.@parent.Input." + pt.Variable + "." + eq,
                             "value", null, watch));
-                        string ptLocked = CxsConverter.ValueToString(this.ExpandDataPathAndGet("@main.@parent.@parent.Input." + pt.Variable + "." + (eq),
+                        string ptLocked = CxsConverter.ValueToString(this.ExpandDataPathAndGet("@main.@parent.@parent.Input." + pt.Variable + "." + eq,
                             "can_enter", null, watch));
                         // A missing can_enter value counts as locked ("0"). That matters only for
                         // prompts with HideWhenLocked.
@@ -679,7 +679,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
                         
                     // Reading the description also writes it into the data. This is a side effect
                     // of the getter.
-                    this.ExpandDataPathAndSet("@main.@parent.@parent.Input.FVN_DESCRIPT." + (eq), "value", variableType);
+                    this.ExpandDataPathAndSet("@main.@parent.@parent.Input.FVN_DESCRIPT." + eq, "value", variableType);
                     return variableType;
                 }
             }

@@ -44,7 +44,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 				DataPath = "@main",
 				UseChildId = true,
 				Name = "y",
-				ProxyRow = new bool?(false)
+				ProxyRow = false
 			}
 		});
 
@@ -87,7 +87,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			{
 				if (this._cmdAdd_Command == null)
 				{
-					this._cmdAdd_Command = new CxvDelegateCommand<object>(new Action<object>(this.cmdAdd_CommandExecute));
+					this._cmdAdd_Command = new CxvDelegateCommand<object>(this.cmdAdd_CommandExecute);
 				}
 				return this._cmdAdd_Command;
 			}
@@ -120,7 +120,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			{
 				if (this._cmdDuplicate_Command == null)
 				{
-					this._cmdDuplicate_Command = new CxvDelegateCommand<object>(new Action<object>(this.cmdDuplicate_CommandExecute), this, MMOperatingSteps_Steps_ObjMan_ViewModel.cmdDuplicateCanExecuteProperty.Name + ".Value");
+					this._cmdDuplicate_Command = new CxvDelegateCommand<object>(this.cmdDuplicate_CommandExecute, this, MMOperatingSteps_Steps_ObjMan_ViewModel.cmdDuplicateCanExecuteProperty.Name + ".Value");
 				}
 				return this._cmdDuplicate_Command;
 			}
@@ -140,7 +140,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			{
 				if (this._cmdDelete_Command == null)
 				{
-					this._cmdDelete_Command = new DelegateCommand<object>(new Action<object>(this.cmdDelete_Command_Execute));
+					this._cmdDelete_Command = new DelegateCommand<object>(this.cmdDelete_Command_Execute);
 				}
 				return this._cmdDelete_Command;
 			}
@@ -160,7 +160,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			{
 				if (this._cmdView_Command == null)
 				{
-					this._cmdView_Command = new CxvDelegateCommand<object>(new Action<object>(this.cmdView_CommandExecuted));
+					this._cmdView_Command = new CxvDelegateCommand<object>(this.cmdView_CommandExecuted);
 				}
 				return this._cmdView_Command;
 			}
@@ -298,7 +298,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			DataPath = "@main.@parent.@parent.Input.END_OPTION",
 			TrueValue = "YES",
 			FalseValue = "NO",
-			DefaultValue = new bool?(false)
+			DefaultValue = false
 		});
 
 		public object chkEndOption_var
@@ -320,7 +320,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 				DataPath = "@main.@parent.@parent.Input.START_VALUE",
 				UseChildId = true,
 				Name = "y",
-				ProxyRow = new bool?(true)
+				ProxyRow = true
 			}
 		});
 
@@ -338,7 +338,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			{
 				if (this._findStartCriterionVariablesCommand == null)
 				{
-					this._findStartCriterionVariablesCommand = new CxvDelegateCommand<object>(new Action<object>(this.FindStartCriterionVariables_CommandExecute));
+					this._findStartCriterionVariablesCommand = new CxvDelegateCommand<object>(this.FindStartCriterionVariables_CommandExecute);
 				}
 				return this._findStartCriterionVariablesCommand;
 			}
@@ -371,7 +371,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			{
 				if (this._cmdDeleteStartCriterion_Command == null)
 				{
-					this._cmdDeleteStartCriterion_Command = new DelegateCommand<object>(new Action<object>(this.cmdDeleteStartCriterion_Command_Execute));
+					this._cmdDeleteStartCriterion_Command = new DelegateCommand<object>(this.cmdDeleteStartCriterion_Command_Execute);
 				}
 				return this._cmdDeleteStartCriterion_Command;
 			}

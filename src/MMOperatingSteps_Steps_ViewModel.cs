@@ -133,7 +133,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			// never stack subscriptions.
 			if (this._diaWatch != null)
 			{
-				this._diaWatch.PropertyDependencyChanged -= new EventHandler(this._diaWatch_PropertyDependencyChanged);
+				this._diaWatch.PropertyDependencyChanged -= this._diaWatch_PropertyDependencyChanged;
 			}
 			if (this._diaWatch != null)
 			{
@@ -151,7 +151,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			// the id is then not refreshed on later changes.
 			if (!this._diaWatch.IsEmpty)
 			{
-				this._diaWatch.PropertyDependencyChanged += new EventHandler(this._diaWatch_PropertyDependencyChanged);
+				this._diaWatch.PropertyDependencyChanged += this._diaWatch_PropertyDependencyChanged;
 				return;
 			}
 			this._diaWatch = null;
@@ -169,7 +169,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			// back into this view model.
 			if (this._diaWatch != null)
 			{
-				this._diaWatch.PropertyDependencyChanged -= new EventHandler(this._diaWatch_PropertyDependencyChanged);
+				this._diaWatch.PropertyDependencyChanged -= this._diaWatch_PropertyDependencyChanged;
 				this._diaWatch.Clear();
 				this._diaWatch = null;
 			}

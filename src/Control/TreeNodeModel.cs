@@ -253,7 +253,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
         {
             // A pack URI that loads the icon from this assembly's resources; a new bitmap is
             // created on every read of ItemImage.
-            return new BitmapImage(new Uri(string.Format("pack://application:,,,/BelneLia.LanroVex.MMForms.OperatingSteps;component/Images/" + mapName).ToString(), UriKind.RelativeOrAbsolute));
+            return new BitmapImage(new Uri("pack://application:,,,/BelneLia.LanroVex.MMForms.OperatingSteps;component/Images/" + mapName, UriKind.RelativeOrAbsolute));
         }
 
         public TreeNodeModel Parent

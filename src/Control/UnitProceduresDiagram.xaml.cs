@@ -821,7 +821,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
             var shape = sender as Shape;
             var color = Color.FromRgb(249,228,141);
             DrawingForNode.FillColor(shape, color);
-            var nodeTag = (sender as FrameworkElement).Tag as NodeTage;
+            var nodeTag = shape.Tag as NodeTage;
             GetOperationIconTooltip(nodeTag.TreeNode);
         }
 
@@ -835,7 +835,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
             var shape = sender as Shape;
             var color = Color.FromRgb(249, 228, 141);
             DrawingForNode.FillColor(shape, color);                        
-            var node = (sender as FrameworkElement).Tag as NodeTage;
+            var node = shape.Tag as NodeTage;
             GetOperationIconTooltip(node.TreeNode);
         }
 
