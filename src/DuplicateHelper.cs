@@ -80,8 +80,8 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
         {
             int index = srcPath.LastIndexOf(".");
             string unitProcedureId = srcPath.Substring(index + 1);
-            string operationDataPath = srcPath.Substring(0, srcPath.LastIndexOf("."));
-            Collection<string> children = _case.BatchGet(operationDataPath, CxsVariable.ChildIdsAttribute).ValueToStringCollection();
+            string unitProceduresPath = srcPath.Substring(0, srcPath.LastIndexOf("."));
+            Collection<string> children = _case.BatchGet(unitProceduresPath, CxsVariable.ChildIdsAttribute).ValueToStringCollection();
             string newId = null;
             int i = 0;
             do
@@ -92,11 +92,11 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
             string id;
             // The dialog creates the child and returns its generated ID, which is then replaced by
             // the unique newId before copying.
-            _viewModel.ShowAddChildDialog(operationDataPath, out id, true);
+            _viewModel.ShowAddChildDialog(unitProceduresPath, out id, true);
 
-            _case.BatchSet(string.Format("{0}.{1}", operationDataPath, id), CxsVariable.IdAttribute, newId);
+            _case.BatchSet(string.Format("{0}.{1}", unitProceduresPath, id), CxsVariable.IdAttribute, newId);
 
-            string destinationPath = string.Format("{0}.{1}", operationDataPath, newId);
+            string destinationPath = string.Format("{0}.{1}", unitProceduresPath, newId);
             DuplicateUnitProcedure(srcPath, destinationPath);
 
             _viewModel.UpdateDisplay(null);

@@ -21,13 +21,13 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			// every resize.
 			if (sizeInfo.PreviousSize.Width == 0.0 && sizeInfo.NewSize.Width > 0.0)
 			{
-				MMOperatingSteps_ObjMan_ViewModel mmoperatingSteps_ObjMan_ViewModel = base.ViewModel as MMOperatingSteps_ObjMan_ViewModel;
-				if (mmoperatingSteps_ObjMan_ViewModel != null)
+				MMOperatingSteps_ObjMan_ViewModel viewModel = base.ViewModel as MMOperatingSteps_ObjMan_ViewModel;
+				if (viewModel != null)
 				{
 					// Clearing first makes the next assignment a real change even when the path is
 					// the same, so the diagram reloads.
 					this.treeviewControl1.DataPath = string.Empty;
-					this.treeviewControl1.DataPath = mmoperatingSteps_ObjMan_ViewModel.ReturnDataPath();
+					this.treeviewControl1.DataPath = viewModel.ReturnDataPath();
 				}
 			}
 			base.OnRenderSizeChanged(sizeInfo);

@@ -24,7 +24,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 
 		private ICommand _cmdDelete_Command;
 
-		private ICommand _cmdView_Command_Command;
+		private ICommand _cmdView_Command;
 
 		private ObservableCollection<int> _SelectedRowIndexes = new ObservableCollection<int>();
 
@@ -81,10 +81,10 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			base.OnPropertyChanged("DoesSelectedRecordExist");
 			// The Duplicate enable test reads AllSelectedRecordsCount, so its cached CanExecute
 			// value is reset here.
-			CxvDelegateCommand<object> cxvDelegateCommand = this.cmdDuplicate_Command as CxvDelegateCommand<object>;
-			if (cxvDelegateCommand != null)
+			CxvDelegateCommand<object> duplicateCommand = this.cmdDuplicate_Command as CxvDelegateCommand<object>;
+			if (duplicateCommand != null)
 			{
-				cxvDelegateCommand.ResetCanExecuteValue();
+				duplicateCommand.ResetCanExecuteValue();
 			}
 		}
 
@@ -172,10 +172,10 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 				// selection or several rows give false.
 				if (this.SelectedRowIndexes != null && this.SelectedRowIndexes.Count == 1)
 				{
-					grdColumns_GridData_ItemTemplate grdColumns_GridData_ItemTemplate = list[this.SelectedRowIndexes[0]] as grdColumns_GridData_ItemTemplate;
-					if (grdColumns_GridData_ItemTemplate != null)
+					grdColumns_GridData_ItemTemplate row = list[this.SelectedRowIndexes[0]] as grdColumns_GridData_ItemTemplate;
+					if (row != null)
 					{
-						return !string.IsNullOrEmpty(grdColumns_GridData_ItemTemplate.GetId());
+						return !string.IsNullOrEmpty(row.GetId());
 					}
 				}
 				return false;
@@ -204,30 +204,30 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			IList list = this.grdColumns_GridData as IList;
 			if (list != null)
 			{
-				grdColumns_GridData_ItemTemplate grdColumns_GridData_ItemTemplate = null;
+				grdColumns_GridData_ItemTemplate sourceRow = null;
 				// The source row is the single selected row if its index is inside the list.
 				// Otherwise it is the first record in the grid's sorted order, and failing that,
 				// the first data item.
 				if (this.SelectedRowIndexes != null && this.SelectedRowIndexes.Count == 1 && list.Count > this.SelectedRowIndexes[0])
 				{
-					grdColumns_GridData_ItemTemplate = list[this.SelectedRowIndexes[0]] as grdColumns_GridData_ItemTemplate;
+					sourceRow = list[this.SelectedRowIndexes[0]] as grdColumns_GridData_ItemTemplate;
 				}
 				else
 				{
 					DataRecordCollection dataRecordCollection = (base.View as MMOperatingSteps_ObjMan).grdColumns.DataGrid.RecordManager.Sorted;
 					if (dataRecordCollection != null && dataRecordCollection.Count > 0)
 					{
-						grdColumns_GridData_ItemTemplate = dataRecordCollection[0].DataItem as grdColumns_GridData_ItemTemplate;
+						sourceRow = dataRecordCollection[0].DataItem as grdColumns_GridData_ItemTemplate;
 					}
 					else
 					{
-						grdColumns_GridData_ItemTemplate = list[0] as grdColumns_GridData_ItemTemplate;
+						sourceRow = list[0] as grdColumns_GridData_ItemTemplate;
 					}
 				}
-				if (grdColumns_GridData_ItemTemplate != null)
+				if (sourceRow != null)
 				{
-					string id = grdColumns_GridData_ItemTemplate.GetId();
-					grdColumns_GridData_ItemTemplate.GetDescription();
+					string id = sourceRow.GetId();
+					sourceRow.GetDescription();
 					DuplicateHelper duplicateHelper = new DuplicateHelper(base.UnityContainer);
 					// The copy is made from the source child's path, "@main.<id>".
 					duplicateHelper.DuplicateUnitProcedure(base.ExpandDataPath("@main." + id));
@@ -317,11 +317,11 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 		{
 			get
 			{
-				if (this._cmdView_Command_Command == null)
+				if (this._cmdView_Command == null)
 				{
-					this._cmdView_Command_Command = new CxvDelegateCommand<object>(this.cmdView_CommandExecuted);
+					this._cmdView_Command = new CxvDelegateCommand<object>(this.cmdView_CommandExecuted);
 				}
-				return this._cmdView_Command_Command;
+				return this._cmdView_Command;
 			}
 		}
 
@@ -351,8 +351,8 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			{
 				if (rowIndex >= 0 && rowIndex < gridData.Count)
 				{
-					grdColumns_GridData_ItemTemplate grdColumns_GridData_ItemTemplate = gridData[rowIndex] as grdColumns_GridData_ItemTemplate;
-					yield return grdColumns_GridData_ItemTemplate.GetId();
+					grdColumns_GridData_ItemTemplate row = gridData[rowIndex] as grdColumns_GridData_ItemTemplate;
+					yield return row.GetId();
 				}
 			}
 			yield break;
@@ -422,10 +422,10 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			}
 			while (existingIds != null && existingIds.Contains(newId));
 			// Both writes address the appended child by its position, childCount.
-			string dataPath = string.Format("@main.#{0}", childCount);
-			base.ExpandDataPathAndSet(dataPath, "id", newId);
-			string dataPath2 = string.Format("@main.#{0}.Input.CA_DESCRIP.#{0}", childCount);
-			base.ExpandDataPathAndSet(dataPath2, "value", description);
+			string childPath = string.Format("@main.#{0}", childCount);
+			base.ExpandDataPathAndSet(childPath, "id", newId);
+			string descriptionPath = string.Format("@main.#{0}.Input.CA_DESCRIP.#{0}", childCount);
+			base.ExpandDataPathAndSet(descriptionPath, "value", description);
 			return true;
 		}
 

@@ -27,7 +27,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
         /// Tracks the data the variable name list was read from. It is null whenever that read
         /// recorded no dependencies.
         /// </summary>
-        private CxvPropertyWatch _watchVriableList;
+        private CxvPropertyWatch _watchVariableList;
         private CxvPropertyWatch _watchMainPath;
 
         public ObservableCollection<string> VariableNameList
@@ -48,19 +48,19 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
         /// </summary>
         private void UpdateVariableList()
         {
-            if (_watchVriableList != null)
+            if (_watchVariableList != null)
             {
-                _watchVriableList.PropertyDependencyChanged -= _watchVriableList_PropertyDependencyChanged;
-                _watchVriableList.Clear();
+                _watchVariableList.PropertyDependencyChanged -= _watchVariableList_PropertyDependencyChanged;
+                _watchVariableList.Clear();
             }
             else
             {
-                _watchVriableList = new CxvPropertyWatch();
+                _watchVariableList = new CxvPropertyWatch();
             }
 
             // The watch passed here records what the read depends on, so a later change to the
             // child ids calls this method again.
-            var names = CxsConverter.ValueToStringCollection(ExpandDataPathAndGet("@main.Input.SET_VALUE.@id", "child_ids_options", null, _watchVriableList));
+            var names = CxsConverter.ValueToStringCollection(ExpandDataPathAndGet("@main.Input.SET_VALUE.@id", "child_ids_options", null, _watchVariableList));
             // A new collection is created instead of clearing the old one. Code that snapshots the
             // list with CopyTo therefore keeps a stable copy, and bindings only see the swap
             // through the change notice at the end.
@@ -79,24 +79,24 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 
             // The handler is attached only if something was watched. An empty watch is dropped, so
             // the next call builds a fresh one.
-            if (!_watchVriableList.IsEmpty)
+            if (!_watchVariableList.IsEmpty)
             {
-                _watchVriableList.PropertyDependencyChanged += _watchVriableList_PropertyDependencyChanged;
+                _watchVariableList.PropertyDependencyChanged += _watchVariableList_PropertyDependencyChanged;
             }
             else
             {
-                _watchVriableList = null;
+                _watchVariableList = null;
             }
 
             OnPropertyChanged("VariableNameList");
         }
 
-        private void _watchVriableList_PropertyDependencyChanged(object sender, EventArgs e)
+        private void _watchVariableList_PropertyDependencyChanged(object sender, EventArgs e)
         {
             UpdateVariableList();
         }
 
-        private void UpdataMainPath()
+        private void UpdateMainPath()
         {
             if (_watchMainPath != null)
             {
@@ -130,7 +130,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 
         /// <summary>
         /// Setup runs on the first update only. InitializeVaVar must come first, because the
-        /// VarDefn getters of both grids iterate the static Prompts and streramVarTypes that it
+        /// VarDefn getters of both grids iterate the static Prompts and streamVarTypes that it
         /// fills.
         /// </summary>
         protected override void OnUpdateData()
@@ -139,7 +139,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
             {
                 InitializeVaVar(this);
                 UpdateVariableList();
-                UpdataMainPath();
+                UpdateMainPath();
             }
             base.OnUpdateData();
         }
@@ -566,8 +566,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
             {
                 get
                 {
-                    var actual = "";
-                    var varolds = "";
+                    var definition = "";
                     var combine = "";
                     var index = CxsConverter.ValueToString(ResolveParameter("y"));
                     // Rows with no id or a "#" id (proxy rows) have no definition and return null.
@@ -586,11 +585,11 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
                     if (vtype == null)
                     {
                         watch.PropertyDependencyChanged += watch_PropertyDependencyChanged;
-                        return actual;
+                        return definition;
                     }
-                    // combine keeps a vartype only if it is listed in streramVarTypes. Other types
+                    // combine keeps a vartype only if it is listed in streamVarTypes. Other types
                     // never appear in the text.
-                    foreach (var a in MMOperatingSteps_Steps_Config_ViewModel.streramVarTypes)
+                    foreach (var a in MMOperatingSteps_Steps_Config_ViewModel.streamVarTypes)
                     {
                         if (a == vtype)
                         {
@@ -621,12 +620,12 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
                                     if (vc == "FILTER") hint = " (0 - " + Resources.BatchOp_DisableFiltration + ", 1 - " + Resources.BatchOp_EnableFiltration + ")";
                                     vc = vc + hint;
                                 }
-                                varolds = varolds + vc + ".";
+                                definition = definition + vc + ".";
                                 // combine is emptied after its first use, so the vartype is
                                 // inserted once only.
                                 if (!string.IsNullOrEmpty(combine))
                                 {
-                                    varolds = varolds + combine + ".";
+                                    definition = definition + combine + ".";
                                     combine = "";
                                 }
                             }
@@ -634,15 +633,14 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
                     }
                     // Removes the separator left after the last part. Example: "B1.MASS-FLOW."
                     // becomes "B1.MASS-FLOW".
-                    if (varolds.EndsWith(".")) varolds = varolds.Substring(0, varolds.Length - 1);
-                    actual = varolds;
+                    if (definition.EndsWith(".")) definition = definition.Substring(0, definition.Length - 1);
                     // The watch is re-armed only if something was read into it, so later data
                     // changes raise VarDefinition.
                     if (!watch.IsEmpty)
                     {
                         watch.PropertyDependencyChanged += watch_PropertyDependencyChanged;
                     }
-                    return actual;
+                    return definition;
                 }
             }
         }
@@ -817,33 +815,33 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
             return VarTypes;
         }
 
-        internal static List<string> streramVarTypes;
+        internal static List<string> streamVarTypes;
         /// <summary>
         /// Rebuilt on every call. These are the vartypes that VarDefn inserts into the definition
         /// text.
         /// </summary>
         internal static List<string> StreamVarList()
         {
-            streramVarTypes = new List<string>();
-            streramVarTypes.Add("COMPATTR-VAR");
-            streramVarTypes.Add("COMPATTR-VEC");
-            streramVarTypes.Add("HEAT-DUTY");
-            streramVarTypes.Add("HEAT-TEMP");
-            streramVarTypes.Add("HEAT-TEND");
-            streramVarTypes.Add("MASS-FLOW");
-            streramVarTypes.Add("MASS-FRAC");
-            streramVarTypes.Add("MOLE-FLOW");
-            streramVarTypes.Add("MOLE-FRAC");
-            streramVarTypes.Add("SUBSATTR-VAR");
-            streramVarTypes.Add("SUBSATTR-VEC");
-            streramVarTypes.Add("QVEC");
-            streramVarTypes.Add("STDVOL-FLOW");
-            streramVarTypes.Add("STDVOL-FRAC");
-            streramVarTypes.Add("STREAM-COST");
-            streramVarTypes.Add("STREAM-PROP");
-            streramVarTypes.Add("TVEC");
-            streramVarTypes.Add("WORK-POWER");
-            return streramVarTypes;
+            streamVarTypes = new List<string>();
+            streamVarTypes.Add("COMPATTR-VAR");
+            streamVarTypes.Add("COMPATTR-VEC");
+            streamVarTypes.Add("HEAT-DUTY");
+            streamVarTypes.Add("HEAT-TEMP");
+            streamVarTypes.Add("HEAT-TEND");
+            streamVarTypes.Add("MASS-FLOW");
+            streamVarTypes.Add("MASS-FRAC");
+            streamVarTypes.Add("MOLE-FLOW");
+            streamVarTypes.Add("MOLE-FRAC");
+            streamVarTypes.Add("SUBSATTR-VAR");
+            streamVarTypes.Add("SUBSATTR-VEC");
+            streamVarTypes.Add("QVEC");
+            streamVarTypes.Add("STDVOL-FLOW");
+            streamVarTypes.Add("STDVOL-FRAC");
+            streamVarTypes.Add("STREAM-COST");
+            streamVarTypes.Add("STREAM-PROP");
+            streamVarTypes.Add("TVEC");
+            streamVarTypes.Add("WORK-POWER");
+            return streamVarTypes;
         }
 
 
@@ -1104,8 +1102,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
             {
                 get
                 {
-                    var actual = "";
-                    var varolds = "";
+                    var definition = "";
                     var combine = "";
                     var index = CxsConverter.ValueToString(ResolveParameter("y"));
                     if (string.IsNullOrEmpty(index) || index.StartsWith("#"))
@@ -1118,9 +1115,9 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
                     if (vtype == null)
                     {
                         watch.PropertyDependencyChanged += watch_PropertyDependencyChanged;
-                        return actual;
+                        return definition;
                     }
-                    foreach (var a in MMOperatingSteps_Steps_Config_ViewModel.streramVarTypes)
+                    foreach (var a in MMOperatingSteps_Steps_Config_ViewModel.streamVarTypes)
                     {
                         if (a == vtype)
                         {
@@ -1146,22 +1143,21 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
                                     if (vc == "FILTER") hint = " (0 - " + Resources.BatchOp_DisableFiltration + ", 1 - " + Resources.BatchOp_EnableFiltration + ")";
                                     vc = vc + hint;
                                 }
-                                varolds = varolds + vc + ".";
+                                definition = definition + vc + ".";
                                 if (!string.IsNullOrEmpty(combine))
                                 {
-                                    varolds = varolds + combine + ".";
+                                    definition = definition + combine + ".";
                                     combine = "";
                                 }
                             }
                         }
                     }
-                    if (varolds.EndsWith(".")) varolds = varolds.Substring(0, varolds.Length - 1);
-                    actual = varolds;
+                    if (definition.EndsWith(".")) definition = definition.Substring(0, definition.Length - 1);
                     if (!watch.IsEmpty)
                     {
                         watch.PropertyDependencyChanged += watch_PropertyDependencyChanged;
                     }
-                    return actual;
+                    return definition;
                 }
             }
         }

@@ -38,7 +38,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 
     /// <summary>
     /// Lists the variables that change at one step. Each grid row is one child of FVN_VARIABLE.
-    /// VarTypes, Prompts and streramVarTypes are static, so every open page shares them. The first
+    /// VarTypes, Prompts and streamVarTypes are static, so every open page shares them. The first
     /// page to initialise fills them.
     /// </summary>
     public class MMOperatingSteps_Steps_Define_ViewModel : MMTabPageViewModel
@@ -49,14 +49,14 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
         internal static List<VarType> VarTypes;
         internal static List<PromptType> Prompts;
         private ObservableCollection<int> _selectedRowIndexes;
-        internal static List<string> streramVarTypes;
+        internal static List<string> streamVarTypes;
         #endregion
 
         #region Update Data Methods
         protected override void OnUpdateData()
         {
             // The shared lists are only built on the first update, before the base update binds
-            // the grid. VarDefn reads Prompts and streramVarTypes and would fail if they were
+            // the grid. VarDefn reads Prompts and streamVarTypes and would fail if they were
             // still null.
             if (this.IsInitialUpdate)
             {
@@ -73,14 +73,14 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
             // list skips registration but still reaches the base.
             if ((paths != null) && (paths.Count() > 0))
             {
-                bool flag = false;
+                bool success = false;
                 foreach (string path in paths)
                 {
                     if (!string.IsNullOrEmpty(path))
                     {
-                        // The flag is shared by reference across the loop, so a value set for one
-                        // path carries into the next call.
-                        this.SMVariableAccessingParse(path, VarAcessType.Read, ref flag);
+                        // The success flag is shared by reference across the loop, so a value set for
+                        // one path carries into the next call.
+                        this.SMVariableAccessingParse(path, VarAcessType.Read, ref success);
                     }
                 }
             }
@@ -109,17 +109,17 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
             base.OnViewClosed();
         }
 
-        private void OnSetFocusedVariableEvent(SetFocusedVariableEventArgs obj)
+        private void OnSetFocusedVariableEvent(SetFocusedVariableEventArgs args)
         {
             // Only events aimed at this page's own @main path change the selection.
-            if (obj.DataPath == this.ExpandDataPath("@main"))
+            if (args.DataPath == this.ExpandDataPath("@main"))
             {
                 Collection<string> childId = CxsConverter.ValueToStringCollection(this.ExpandDataPathAndGet("@main.@parent.@parent.Input.FVN_VARIABLE", "child_ids"));
                 if (childId != null && childId.Count > 0)
                 {
                     // If the name is not among the child ids, IndexOf returns -1 and the selection
                     // becomes { -1 }.
-                    int index = childId.IndexOf(obj.VariableName);
+                    int index = childId.IndexOf(args.VariableName);
                     this.SelectedRowIndexes = new ObservableCollection<int> { index };
                 }
             }
@@ -403,26 +403,26 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
         {
             // These are the UCase codes of variable types tied to a stream. VarDefn puts a
             // matching type into the description after the first prompt part.
-            streramVarTypes = new List<string>();
-            streramVarTypes.Add("COMPATTR-VAR");
-            streramVarTypes.Add("COMPATTR-VEC");
-            streramVarTypes.Add("HEAT-DUTY");
-            streramVarTypes.Add("HEAT-TEMP");
-            streramVarTypes.Add("HEAT-TEND");
-            streramVarTypes.Add("MASS-FLOW");
-            streramVarTypes.Add("MASS-FRAC");
-            streramVarTypes.Add("MOLE-FLOW");
-            streramVarTypes.Add("MOLE-FRAC");
-            streramVarTypes.Add("SUBSATTR-VAR");
-            streramVarTypes.Add("SUBSATTR-VEC");
-            streramVarTypes.Add("QVEC");
-            streramVarTypes.Add("STDVOL-FLOW");
-            streramVarTypes.Add("STDVOL-FRAC");
-            streramVarTypes.Add("STREAM-COST");
-            streramVarTypes.Add("STREAM-PROP");
-            streramVarTypes.Add("TVEC");
-            streramVarTypes.Add("WORK-POWER");
-            return streramVarTypes;
+            streamVarTypes = new List<string>();
+            streamVarTypes.Add("COMPATTR-VAR");
+            streamVarTypes.Add("COMPATTR-VEC");
+            streamVarTypes.Add("HEAT-DUTY");
+            streamVarTypes.Add("HEAT-TEMP");
+            streamVarTypes.Add("HEAT-TEND");
+            streamVarTypes.Add("MASS-FLOW");
+            streamVarTypes.Add("MASS-FRAC");
+            streamVarTypes.Add("MOLE-FLOW");
+            streamVarTypes.Add("MOLE-FRAC");
+            streamVarTypes.Add("SUBSATTR-VAR");
+            streamVarTypes.Add("SUBSATTR-VEC");
+            streamVarTypes.Add("QVEC");
+            streamVarTypes.Add("STDVOL-FLOW");
+            streamVarTypes.Add("STDVOL-FRAC");
+            streamVarTypes.Add("STREAM-COST");
+            streamVarTypes.Add("STREAM-PROP");
+            streamVarTypes.Add("TVEC");
+            streamVarTypes.Add("WORK-POWER");
+            return streamVarTypes;
         }
 
         /// <summary>
@@ -608,25 +608,24 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
             {
                 get
                 {
-                    string variableType = "";
                     string definition = "";
                     string ifStream = "";
 
-                    string eq = CxsConverter.ValueToString(this.ResolveParameter("y"));
+                    string index = CxsConverter.ValueToString(this.ResolveParameter("y"));
                     // The watch is detached and cleared first, so the reads below record fresh
                     // dependencies and no handler gets attached twice.
                     watch.PropertyDependencyChanged -= watch_PropertyDependencyChanged; 
                     watch.Clear();
-                    string vType = CxsConverter.ValueToString(this.ExpandDataPathAndGet("@main.@parent.@parent.Input.FVN_VARTYPE." + eq, "value", null, watch));
+                    string vType = CxsConverter.ValueToString(this.ExpandDataPathAndGet("@main.@parent.@parent.Input.FVN_VARTYPE." + index, "value", null, watch));
                     // When the type has no value, an empty text is returned and the watch is
                     // re-armed on the type, so setting it later raises VarDefinition.
                     if (vType == null)
                     {
                         watch.PropertyDependencyChanged += watch_PropertyDependencyChanged;
-                        return variableType;
+                        return definition;
                     }
 
-                    foreach (var item in MMOperatingSteps_Steps_Define_ViewModel.streramVarTypes)
+                    foreach (var item in MMOperatingSteps_Steps_Define_ViewModel.streamVarTypes)
                     {
                         if (item == vType)
                             ifStream = vType;
@@ -634,9 +633,9 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 
                     foreach (PromptType pt in MMOperatingSteps_Steps_Define_ViewModel.Prompts)
                     {
-                        string ptValue = CxsConverter.ValueToString(this.ExpandDataPathAndGet("@main.@parent.@parent.Input." + pt.Variable + "." + eq,
+                        string ptValue = CxsConverter.ValueToString(this.ExpandDataPathAndGet("@main.@parent.@parent.Input." + pt.Variable + "." + index,
                             "value", null, watch));
-                        string ptLocked = CxsConverter.ValueToString(this.ExpandDataPathAndGet("@main.@parent.@parent.Input." + pt.Variable + "." + eq,
+                        string ptLocked = CxsConverter.ValueToString(this.ExpandDataPathAndGet("@main.@parent.@parent.Input." + pt.Variable + "." + index,
                             "can_enter", null, watch));
                         // A missing can_enter value counts as locked ("0"). That matters only for
                         // prompts with HideWhenLocked.
@@ -672,15 +671,14 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
                     {
                         definition = definition.Substring(0, definition.Length - 1);
                     }
-                    variableType = definition;
                     // The handler is attached again only when some dependency was recorded. A
                     // later change then raises VarDefinition, which re-runs this getter.
                     if (!watch.IsEmpty) watch.PropertyDependencyChanged += watch_PropertyDependencyChanged;
                         
                     // Reading the description also writes it into the data. This is a side effect
                     // of the getter.
-                    this.ExpandDataPathAndSet("@main.@parent.@parent.Input.FVN_DESCRIPT." + eq, "value", variableType);
-                    return variableType;
+                    this.ExpandDataPathAndSet("@main.@parent.@parent.Input.FVN_DESCRIPT." + index, "value", definition);
+                    return definition;
                 }
             }
 

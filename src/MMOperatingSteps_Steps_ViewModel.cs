@@ -145,8 +145,8 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps
 			}
 			// The id is taken three parent levels above @main, and the watch records what this
 			// read depends on.
-			string text = CxsConverter.ValueToString(base.ExpandDataPathAndGet("@main.@parent.@parent.@parent", "id", null, this._diaWatch));
-			base.ResolveUpdateParameter("operating_id", text);
+			string operatingId = CxsConverter.ValueToString(base.ExpandDataPathAndGet("@main.@parent.@parent.@parent", "id", null, this._diaWatch));
+			base.ResolveUpdateParameter("operating_id", operatingId);
 			// Subscribes only when the read registered dependencies. An empty watch is dropped, so
 			// the id is then not refreshed on later changes.
 			if (!this._diaWatch.IsEmpty)

@@ -29,7 +29,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
 
             // Stretch alignment fills the column horizontally, but the explicit Height caps the
             // vertical extent regardless of the row height.
-            Rectangle triangle = new Rectangle
+            Rectangle rectangle = new Rectangle
             {
                 StrokeThickness = 1.0,
                 Stroke = Brushes.Gray,
@@ -43,22 +43,22 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
             // combine.
             if (displayStartElement)
             {
-                FillStartTimeElementColor(triangle);
+                FillStartTimeElementColor(rectangle);
             }
             else
             {
-                FillColor(triangle, color);
+                FillColor(rectangle, color);
             }
 
-            triangle.Margin = margin;
+            rectangle.Margin = margin;
             // The node is kept in Tag so handlers on the shape can get back to its TreeNodeModel.
-            triangle.Tag = node;
+            rectangle.Tag = node;
             // Tooltips on the shape show after 300 ms instead of the system default delay.
-            ToolTipService.SetInitialShowDelay(triangle, 300);
+            ToolTipService.SetInitialShowDelay(rectangle, 300);
 
-            Grid.SetColumn(triangle, column);
-            Grid.SetRow(triangle, row);
-            return triangle;
+            Grid.SetColumn(rectangle, column);
+            Grid.SetRow(rectangle, row);
+            return rectangle;
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
         {
             Thickness margin = new Thickness(0, topMargin, 0, bottomMargin);
 
-            Polygon triangle = new Polygon();
+            Polygon prism = new Polygon();
             // The four points form a 15 x 15 diamond whose top-left bounding corner is (x, y); for
             // x = 0, y = 0 the corners are (0,7.5), (7.5,0), (15,7.5), (7.5,15).
             Point p1 = new Point(x + 7.5, y);
@@ -86,37 +86,37 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
             Point p5 = new Point(x + 15, y + 7.5);
             // Order runs left, top, right, bottom so the outline goes round the diamond without
             // crossing itself.
-            Point[] myPoints = { p4, p1, p5, p2 };
+            Point[] points = { p4, p1, p5, p2 };
 
-            triangle.Points = new PointCollection(myPoints);
-            triangle.Stroke = Brushes.Gray;
-            triangle.StrokeThickness = 1;
-            triangle.Margin = margin;
-            ToolTipService.SetInitialShowDelay(triangle, 300);
+            prism.Points = new PointCollection(points);
+            prism.Stroke = Brushes.Gray;
+            prism.StrokeThickness = 1;
+            prism.Margin = margin;
+            ToolTipService.SetInitialShowDelay(prism, 300);
 
             Color color = Color.FromRgb(217, 241, 255);
 
             if (displayStartElement)
             {
-                FillStartTimeElementColor(triangle);
+                FillStartTimeElementColor(prism);
             }
             else
             {
-                FillColor(triangle, color);
+                FillColor(prism, color);
             }
 
-            triangle.Tag = node;
+            prism.Tag = node;
 
-            Grid.SetColumn(triangle, column);
-            Grid.SetRow(triangle, row);
+            Grid.SetColumn(prism, column);
+            Grid.SetRow(prism, row);
 
-            return triangle;
+            return prism;
         }
 
         /// <summary>
         /// Filling Node Colors
         /// </summary>
-        public static void FillColor(Shape element, Color colore)
+        public static void FillColor(Shape element, Color color)
         {
             element.StrokeThickness = 1;
             // Start and end points are relative to the shape's bounds, so the gradient runs top to
@@ -127,7 +127,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
             var gradientStop = new GradientStop(Colors.White, 0);
             // White at the top blends into the given color, which is reached at 65.9% of the
             // height and stays solid below that.
-            var gradientStop1 = new GradientStop(colore, 0.659);
+            var gradientStop1 = new GradientStop(color, 0.659);
             var linearGradientBrush = new LinearGradientBrush(new GradientStopCollection { gradientStop, gradientStop1 }, startPoint, endPoint);
 
             element.Fill = linearGradientBrush;

@@ -41,7 +41,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
 
         private string _optionType;
 
-        private string _optionTypeDecription;
+        private string _optionTypeDescription;
 
         private double? _operationTime;
 
@@ -127,10 +127,10 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
             set { _optionType = value; }
         }
 
-        public string OptionTypeDecription
+        public string OptionTypeDescription
         {
-            get { return _optionTypeDecription; }
-            set { _optionTypeDecription = value; }
+            get { return _optionTypeDescription; }
+            set { _optionTypeDescription = value; }
         }
 
         public double? OperationTime

@@ -154,12 +154,12 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
             }
         }
 
-        private void OnDataPathChanged(Object p1, Object p2)
+        private void OnDataPathChanged(Object oldValue, Object newValue)
         {
             // The width calculation divides by ActualWidth to produce star sizes. The diagram is
             // therefore built only after layout has given the control a width. Before that,
             // nothing is drawn.
-            if ((p2 != null) && (this.ActualWidth > 0))
+            if ((newValue != null) && (this.ActualWidth > 0))
             {
                 AnalysisDataPath();
             }
@@ -293,7 +293,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                                     // DURATION and STOP-TIME operations of all active steps. Every
                                     // bar width is a multiple of it.
                                     minTime = minTime > childTreeNodeModel.OperationTime && childTreeNodeModel.OperationTime > 0 ? childTreeNodeModel.OperationTime : minTime;
-                                    childTreeNodeModel.OptionTypeDecription = ApwnResources.MMOperatingSteps_Steps_Config_Duration;
+                                    childTreeNodeModel.OptionTypeDescription = ApwnResources.MMOperatingSteps_Steps_Config_Duration;
                                     break;
                                 case "STOP-TIME":
                                     tooltip = string.Format("{0}.{1}.Input.OPER_STPTIM.{1}", operationPath, item);
@@ -301,7 +301,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                                     childTreeNodeModel.OperationTimeUnit = CxsConverter.ValueToString(VisualTreeViewModel.ExpandDataPathAndGet(tooltip, "uom", null, varOptDependencies));
                                     childTreeNodeModel.OperationRealUnitTime = CxsConverter.ValueToDouble(VisualTreeViewModel.ResolvedCxsProvider.Case.BatchGet(tooltip, "value"));
                                     minTime = minTime > childTreeNodeModel.OperationTime && childTreeNodeModel.OperationTime > 0 ? childTreeNodeModel.OperationTime : minTime;
-                                    childTreeNodeModel.OptionTypeDecription = ApwnResources.MMOperatingSteps_Steps_Config_StopTime;
+                                    childTreeNodeModel.OptionTypeDescription = ApwnResources.MMOperatingSteps_Steps_Config_StopTime;
                                     break;
                                 case "VARIABLE":
                                     tooltip = string.Format("{0}.{1}.Input.OPER_MAXTIM.{1}", operationPath, item);
@@ -358,7 +358,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
         /// does, it also records the widest such step and its available width.
         /// </summary>
         private void CalculateWidth(ref double maxwidth, ref double minwidth, ref double removeMarginWidth, 
-            ref Boolean haveoverwidth, List<double> actualWidthList, List<double> removeMariginWidthList)
+            ref Boolean haveoverwidth, List<double> actualWidthList, List<double> removeMarginWidthList)
         {
             for (int i = 0; i < ItemsSourceData.Count; i++)
             {
@@ -418,7 +418,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                 }
 
                 actualWidthList.Add(actualwidth);
-                removeMariginWidthList.Add(actualwidthwithoutmargin);
+                removeMarginWidthList.Add(actualwidthwithoutmargin);
 
                 // Of the overflowing steps, only the widest is kept, and its available width sets
                 // the shrink ratio for every row in CreateGrid.
@@ -455,7 +455,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
         /// </summary>
         private Grid CreateGrid(double maxwidth, double minwidth, double removeMarginWidth, 
             Boolean haveoverwidth, TreeNodeModel node, int i, List<double> actualWidthList, 
-            List<double> removeMariginWidthList)
+            List<double> removeMarginWidthList)
         {
             //使用Grid组件
             Grid nodeGrid = new Grid();
@@ -739,9 +739,9 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                 childElement.Tag = nodeTage;
 
                 // The compact shape follows the step's expand state, and the detailed shape
-                // follows its parent step through the leaf branch of TreeNodeBindingGriphics.
-                TreeNodeBindingGriphics(parentElement, node);
-                TreeNodeBindingGriphics(childElement, child);
+                // follows its parent step through the leaf branch of TreeNodeBindingGraphics.
+                TreeNodeBindingGraphics(parentElement, node);
+                TreeNodeBindingGraphics(childElement, child);
                 TooltipBinding(parentElement, childElement, child);
 
                 parentElement.MouseLeftButtonDown += Element_MouseLeftButtonDown;
@@ -864,7 +864,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
             strBuild.Append(ApwDlgRes.Unit_Procedures_Diagram_Operation + " " + node.Name + "\n");
 
             strBuild.Append("\n");
-            string setValueDescption = "";
+            string setValueDescription = "";
             string varType = "";
             // Operation inputs live under StepName.Subobjects.Operations.OpName. node.Parent must
             // be set, so this only works for leaf operation nodes.
@@ -920,18 +920,18 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                                 // shown part only, because varType is cleared after use. For
                                 // example, "Stream.Temp" plus type "Mass" gives "Stream.Mass.Temp"
                                 // minus the trailing dot.
-                                setValueDescption = setValueDescption + valuestr + ".";
+                                setValueDescription = setValueDescription + valuestr + ".";
                                 if (!String.IsNullOrEmpty(varType))
                                 {
-                                    setValueDescption = setValueDescption + varType + ".";
+                                    setValueDescription = setValueDescription + varType + ".";
                                     varType = "";
                                 }
                             }
                         }
                     }
-                    if (setValueDescption.EndsWith("."))
+                    if (setValueDescription.EndsWith("."))
                     {
-                        setValueDescption = setValueDescption.Substring(0, setValueDescption.Length - 1);
+                        setValueDescription = setValueDescription.Substring(0, setValueDescription.Length - 1);
                     }
                     var setValue = CxsConverter.ValueToDouble(VisualTreeViewModel.ExpandDataPathAndGet(setValuePath + "." + nodename, "value"));
 
@@ -959,17 +959,17 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                     // Any other value uses the ramp text with time and unit.
                     if (rampTime == null || rampTime.Equals("0"))
                     {
-                        string setvaluedescription = string.Format(ApwDlgRes.Unit_Procedures_Diagram_SetDescription + "\n", setValueDescption, setValueStr, setUom);
+                        string setvaluedescription = string.Format(ApwDlgRes.Unit_Procedures_Diagram_SetDescription + "\n", setValueDescription, setValueStr, setUom);
                         strBuild.Append(setvaluedescription);
                     }
                     else
                     {
-                        string ramptimedescripiton = string.Format(ApwDlgRes.Unit_Procedures_Diagram_RampDescription + "\n", setValueDescption, setValue, setUom, rampTime, rampTimeUom);
-                        strBuild.Append(ramptimedescripiton);
+                        string ramptimedescription = string.Format(ApwDlgRes.Unit_Procedures_Diagram_RampDescription + "\n", setValueDescription, setValue, setUom, rampTime, rampTimeUom);
+                        strBuild.Append(ramptimedescription);
                     }
                     // The description is reset so each set-value entry starts a fresh line of
                     // text.
-                    setValueDescption = "";
+                    setValueDescription = "";
                 }
             }
             else
@@ -993,7 +993,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                 {
                     typevalue = string.Format("{0:g6}", node.OperationRealUnitTime);
                 }
-                strBuild.Append(string.Format(ApwDlgRes.Unit_Procedures_Diagram_StopDescription + "\n", node.OptionTypeDecription, typevalue, node.OperationTimeUnit));
+                strBuild.Append(string.Format(ApwDlgRes.Unit_Procedures_Diagram_StopDescription + "\n", node.OptionTypeDescription, typevalue, node.OperationTimeUnit));
             }
             else
             {
@@ -1026,7 +1026,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
         /// </summary>
         private void ProcessVariableTooltip(TreeNodeModel node, ref StringBuilder strBuild)
         {
-            string setValueDescption = "";
+            string setValueDescription = "";
             string varType = "";
             string commonRelativePath = string.Format(_dataPath + ".{0}.Subobjects.Operations.{1}", node.Parent.Name, node.Name);
             string relativePath = string.Format(commonRelativePath + ".Input.STOP_VALUE.{0}", node.Name);
@@ -1049,7 +1049,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
 
                 if (varTypeNode != null)
                 {
-                    foreach (string strVar in MMOperatingSteps_Steps_Config_ViewModel.streramVarTypes)
+                    foreach (string strVar in MMOperatingSteps_Steps_Config_ViewModel.streamVarTypes)
                     {
                         if (strVar == varTypeNode)
                         {
@@ -1079,18 +1079,18 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                             {
                                 valuestr = MMOperatingSteps_Steps_Config_ViewModel.StrConvMixCase(valuestr);
                             }
-                            setValueDescption = setValueDescption + valuestr + ".";
+                            setValueDescription = setValueDescription + valuestr + ".";
                             if (!String.IsNullOrEmpty(varType))
                             {
-                                setValueDescption = setValueDescption + varType + ".";
+                                setValueDescription = setValueDescription + varType + ".";
                                 varType = "";
                             }
                         }
                     }
                 }
-                if (setValueDescption.EndsWith("."))
+                if (setValueDescription.EndsWith("."))
                 {
-                    setValueDescption = setValueDescption.Substring(0, setValueDescption.Length - 1);
+                    setValueDescription = setValueDescription.Substring(0, setValueDescription.Length - 1);
                 }
                 //the end value
                 var end = VisualTreeViewModel.ExpandDataPathAndGet(relativePath + "." + nodename, "value");
@@ -1138,13 +1138,13 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                 }
                 if (stopValueNode.Count == 1)
                 {
-                    strBuild.Append(ApwDlgRes.Unit_Procedures_Diagram_StopWhen + " " + setValueDescption + " " + stopfrom + " " + endValueStr + " " + endUomStr + "." + "\n");
+                    strBuild.Append(ApwDlgRes.Unit_Procedures_Diagram_StopWhen + " " + setValueDescription + " " + stopfrom + " " + endValueStr + " " + endUomStr + "." + "\n");
                 }
                 else
                 {
-                    strBuild.Append(setValueDescption + " " + stopfrom + " " + endValueStr + " " + endUomStr + "." + "\n");
+                    strBuild.Append(setValueDescription + " " + stopfrom + " " + endValueStr + " " + endUomStr + "." + "\n");
                 }
-                setValueDescption = "";
+                setValueDescription = "";
             }
         }
 
@@ -1165,7 +1165,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                 return strStartValue;
             }
             string nodename = strStartValueNode[0];
-            string setValueDescption = "";
+            string setValueDescription = "";
             string varType = "";
             var varTypeNodePath = string.Format("{0}.{1}.{2}", tempPath, "Input.FVN_VARTYPE", nodename);
             var varTypeNodeValue = VisualTreeViewModel.ExpandDataPathAndGet(varTypeNodePath, "value");
@@ -1175,11 +1175,11 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                 return strStartValue;
             }
             // The static variable-type list is filled on first use.
-            if (MMOperatingSteps_Steps_Define_ViewModel.streramVarTypes == null)
+            if (MMOperatingSteps_Steps_Define_ViewModel.streamVarTypes == null)
             {
                 MMOperatingSteps_Steps_Define_ViewModel.StreamVarList();
             }
-            foreach (string vartype in MMOperatingSteps_Steps_Define_ViewModel.streramVarTypes)
+            foreach (string vartype in MMOperatingSteps_Steps_Define_ViewModel.streamVarTypes)
             {
                 if (vartype == varTypeNode)
                 {
@@ -1208,24 +1208,24 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                         {
                             valuestr = MMOperatingSteps_Steps_Define_ViewModel.StrConvMixCase(valuestr);
                         }
-                        setValueDescption = setValueDescption + valuestr + ".";
+                        setValueDescription = setValueDescription + valuestr + ".";
                         if (!String.IsNullOrEmpty(varType))
                         {
-                            setValueDescption = setValueDescption + varType + ".";
+                            setValueDescription = setValueDescription + varType + ".";
                             varType = "";
                         }
                     }
                 }
             }
-            if (setValueDescption.EndsWith("."))
+            if (setValueDescription.EndsWith("."))
             {
-                setValueDescption = setValueDescption.Substring(0, setValueDescption.Length - 1);
+                setValueDescription = setValueDescription.Substring(0, setValueDescription.Length - 1);
             }
             // A second check removes one more trailing dot, so text ending in ".." ends up with
             // none.
-            if (setValueDescption.EndsWith("."))
+            if (setValueDescription.EndsWith("."))
             {
-                setValueDescption = setValueDescption.Substring(0, setValueDescption.Length - 1);
+                setValueDescription = setValueDescription.Substring(0, setValueDescription.Length - 1);
             }
             //the end value
             var end = VisualTreeViewModel.ExpandDataPathAndGet(tempPath + ".Input.START_VALUE" + "." + nodename, "value");
@@ -1252,7 +1252,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
             {
                 stopfrom = ApwDlgRes.Unit_Procedures_Diagram_GreaterThan;
             }
-            strStartValue = string.Format(ApwDlgRes.Unit_Procedures_Diagram_StartWhen + " {0} " + stopfrom + " {1} {2}", setValueDescption, endValueStr, endUomStr);
+            strStartValue = string.Format(ApwDlgRes.Unit_Procedures_Diagram_StartWhen + " {0} " + stopfrom + " {1} {2}", setValueDescription, endValueStr, endUomStr);
 
             return strStartValue;
         }
@@ -1307,7 +1307,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
         /// Leaf operations bind to their parent's IsExpanded with the children converter, and steps
         /// bind to their own with the parent converter. Leaf nodes must have Parent set.
         /// </summary>
-        private void TreeNodeBindingGriphics(FrameworkElement element, TreeNodeModel node)
+        private void TreeNodeBindingGraphics(FrameworkElement element, TreeNodeModel node)
         {
             TreeNodeModel visibilityBindingNode = new TreeNodeModel();
             IValueConverter converter;
@@ -1334,15 +1334,15 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
 
         private void TooltipBinding(FrameworkElement parentElement, FrameworkElement childElement, TreeNodeModel node)
         {
-            Binding tooltipBiding = new Binding()
+            Binding tooltipBinding = new Binding()
             {
                 Source = node,
                 Path = new PropertyPath("ToolTip"),
                 Mode = BindingMode.TwoWay,
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
             };
-            BindingOperations.SetBinding(parentElement, ToolTipProperty, tooltipBiding);
-            BindingOperations.SetBinding(childElement, ToolTipProperty, tooltipBiding);
+            BindingOperations.SetBinding(parentElement, ToolTipProperty, tooltipBinding);
+            BindingOperations.SetBinding(childElement, ToolTipProperty, tooltipBinding);
         }
         /// <summary>
         /// ItemsSource 绑定事件
@@ -1378,14 +1378,14 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
             double minwidth = 0.0;
             double removeMarginWidth = 0.0;
             List<double> actualWidthList = new List<double>(); ;
-            List<double> removeMariginWidthList = new List<double>();
-            CalculateWidth(ref maxwidth, ref minwidth, ref removeMarginWidth, ref haveoverwidth, actualWidthList, removeMariginWidthList);
+            List<double> removeMarginWidthList = new List<double>();
+            CalculateWidth(ref maxwidth, ref minwidth, ref removeMarginWidth, ref haveoverwidth, actualWidthList, removeMarginWidthList);
             for (int i = 0; i < ItemsSourceData.Count; i++)
             {
                 RowDefinition rowDef = new RowDefinition();
                 rowDef.Height = GridLength.Auto;
                 grid1.RowDefinitions.Add(rowDef);
-                Grid nodeGrid = CreateGrid(maxwidth, minwidth, removeMarginWidth, haveoverwidth, ItemsSourceData[i], i, actualWidthList, removeMariginWidthList);
+                Grid nodeGrid = CreateGrid(maxwidth, minwidth, removeMarginWidth, haveoverwidth, ItemsSourceData[i], i, actualWidthList, removeMarginWidthList);
                 grid1.Children.Add(nodeGrid);
             }
         }
