@@ -521,7 +521,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
                             // The filler takes what is left of the control after this step's bars
                             // and 5 px per pair so far. For example, width 500, bars 120 and four
                             // pairs give 500 - 120 - 20 = 360 px worth of stars.
-                            unitWidthColDef.Width = new GridLength((this.ActualWidth - actualWidthList[i] - 5 * columnIndex) / this.ActualWidth, GridUnitType.Star);
+                            unitWidthColDef.Width = new GridLength((this.ActualWidth - actualWidthList[i] - _marginWidth * columnIndex) / this.ActualWidth, GridUnitType.Star);
                         }
                         nodeGrid.ColumnDefinitions.Add(marginColumnDef);
                         nodeGrid.ColumnDefinitions.Add(unitWidthColDef);
@@ -1309,7 +1309,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
         /// </summary>
         private void TreeNodeBindingGraphics(FrameworkElement element, TreeNodeModel node)
         {
-            TreeNodeModel visibilityBindingNode = new TreeNodeModel();
+            TreeNodeModel visibilityBindingNode;
             IValueConverter converter;
             if (node.IsLeafNode)
             {
@@ -1377,7 +1377,7 @@ namespace BelneLia.LanroVex.MMForms.OperatingSteps.Control
             double maxwidth = 0.0;
             double minwidth = 0.0;
             double removeMarginWidth = 0.0;
-            List<double> actualWidthList = new List<double>(); ;
+            List<double> actualWidthList = new List<double>();
             List<double> removeMarginWidthList = new List<double>();
             CalculateWidth(ref maxwidth, ref minwidth, ref removeMarginWidth, ref haveoverwidth, actualWidthList, removeMarginWidthList);
             for (int i = 0; i < ItemsSourceData.Count; i++)
